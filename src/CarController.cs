@@ -93,7 +93,7 @@ public class CarController : MonoBehaviour {
 				UpdateWheels();
 				
 				steerTimer += Time.deltaTime;
-			} else if (GameManager.currentState == GameManager.GameStates.introPlaying || GameManager.currentState == GameManager.GameStates.startScreen) {
+			} else if (GameManager.currentState == GameManager.GameStates.introPlaying || GameManager.currentState == GameManager.GameStates.mainMenu) {
 				canMove = false;
 				currentState = PlayerStates.parking;
 			} else {

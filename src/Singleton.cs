@@ -27,6 +27,6 @@ public class Singleton<T> : MonoBehaviour where T : Singleton<T>
 			}
 			return _mInstance;
 		}
-		set{ _mInstance = value; }
+		set{ _mInstance = (T)value; }
     } 
 } 
