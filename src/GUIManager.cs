@@ -127,6 +127,9 @@ public class GUIManager : MonoBehaviour
 		// The order of this array is the order used for the powerUpValues indices in
 		// UpdateShopItem(int) and OnShopItemBuy(int).
 		shopItemPowerUpArray = FindObjectsOfType(typeof(ShopItemPowerUp)) as ShopItemPowerUp[];
+		for(int i = 0; i < shopItemPowerUpArray.Length; i++) {
+			shopItemPowerUpArray[i].buttonUpgrade.GetComponentInChildren<ShopItemButton>().ButtonIntValue = i;
+		}
 		
 		UpdateShopItems();
 		

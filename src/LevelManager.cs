@@ -74,9 +74,9 @@ public class LevelManager : MonoBehaviour {
 					newScenery = sceneryPool.Spawn(stages[currentStage].scenery[currentScenery]);
 				}
 				else if (stages[currentStage].stagesCount >= (stages[currentStage].length - 1)){
-					// The int Random.Range excludes its upper bound, so the final scenery index is
-					// never picked here.
-					currentScenery = Random.Range(stages[currentStage].scenery.Length - stages[currentStage].startEndSceneries, stages[currentStage].scenery.Length - 1);
+					// The int Random.Range excludes its upper bound, so scenery.Length lets the last
+					// closing scenery be picked too.
+					currentScenery = Random.Range(stages[currentStage].scenery.Length - stages[currentStage].startEndSceneries, stages[currentStage].scenery.Length);
 					newScenery = sceneryPool.Spawn(stages[currentStage].scenery[currentScenery]);
 				}
 				else{

@@ -120,7 +120,7 @@ namespace UnityEngine
 			for (Type t = from.GetType (); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType) {
 				bool engineType = t.Namespace == "UnityEngine";
 				foreach (FieldInfo f in t.GetFields (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (f.IsNotSerialized) continue;
+					if ((f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
 					if (!engineType && !f.IsPublic && f.GetCustomAttribute<SerializeField> () == null) continue;
 					f.SetValue (to, Remap (f.GetValue (from), map));
 				}
