@@ -172,7 +172,7 @@ public static class GameScene
 		level.powerUpPrefab = PowerUpPrefab (Effect ("PowerUpPickup"));
 		level.startObstacles = new GameObject[] {
 			ObstacleSet ("Start_Empty_", "", coinPickup),
-			ObstacleSet ("Start_Cars_", "O0@60 O2@90 C-2@20 C-2@30 C-2@40", coinPickup)
+			ObstacleSet ("Start_Cars_", "O0@60 O2@90 C-2@20 C-2@30 C-2@40 G-2@50 D-2@70 A1@100", coinPickup)
 		};
 		level.stages = new Stage[] {
 			MakeStage ("City", 5, 2, new string[] { "CityOpen0", "CityOpen1", "CityMid0", "CityMid1", "CityClose0", "CityClose1" },
@@ -520,7 +520,7 @@ public static class GameScene
 		item.amount = Label (prefix + "Amount", item.transform);
 		item.duration = Label (prefix + "Duration", item.transform);
 		item.cost = Label (prefix + "Cost", item.transform);
-		item.description = Label (prefix + "Description", item.transform);
+		item.description = Label (prefix + "Description", item.transform, type == ShopItem.Type.Headstart ? "Start with a boost" : type == ShopItem.Type.Revive ? "Drive on after a crash" : "");
 		item.level = Make (prefix + "Level", item.transform).AddComponent<UISlider> ();
 		Tweened (Sprite (prefix + "Background", item.transform));
 		return item;
