@@ -12,6 +12,29 @@ public static class GameScene
 {
 	public static List<GameObject> Panels = new List<GameObject> ();
 
+	/// <summary>The buttons the scene wires: each object with the messages its buttons send it.</summary>
+	static readonly string[] s_buttons = {
+		"GUIManager OnStartGame OnGarage OnSettings OnRate OnQuitGameYes OnQuitGameNo OnCars OnBoosts OnStore OnToggleMusic OnToggleSound OnClose OnResetHighscore OnCredits OnCloseCredits OnResume OnRevive OnDontRevive OnHome OnSwitchControls OnControlA OnControlB OnPause OnPowerUp OnTurnLeft OnTurnRight",
+		"GameManager OnGameCenter OnGameCenterLogout",
+		"GoogleMobileAdsController OnEnterCredits OnCloseCredits",
+		"UnibillController OnRemoveAds OnBuyNuts1 OnBuyNuts2 OnBuyNuts3 OnRestorePurchases",
+		"CarViewer NextCar PreviousCar SelectCar OnBuy OnCancel",
+		"ShopItemHeadstart OnSelect OnBuy OnDeselect", "ShopItemRevive OnSelect OnBuy OnDeselect", "ShopItemMagnet OnSelect OnBuy OnDeselect",
+		"ShopItemNitro OnSelect OnBuy OnDeselect", "ShopItemSlowdown OnSelect OnBuy OnDeselect", "ShopItemBomb OnSelect OnBuy OnDeselect",
+		"UpgradeBomb OnClick", "UpgradeNitro OnClick", "UpgradeSlowdown OnClick", "UpgradeMagnet OnClick",
+		"ColorToggle0 OnClick", "ColorToggle1 OnClick", "ColorToggle2 OnClick", "ColorToggle3 OnClick", "MusicToggle OnClick", "SoundToggle OnClick",
+		"Title TurnLeft TurnRight", "UITest OnTestClick"
+	};
+
+	public static bool IsButton (string target, string message)
+	{
+		foreach (string button in s_buttons) {
+			string[] words = button.Split (' ');
+			if (words[0] == target && Array.IndexOf (words, message, 1) > 0) return true;
+		}
+		return false;
+	}
+
 	static Transform s_root;
 
 	public static void Register ()

@@ -37,6 +37,7 @@ public static class Host
 		}
 		GameObject target = GameObject.Find (words[0]);
 		if (target == null) return "no object named " + words[0] + " on the screen";
+		if (!GameScene.IsButton (words[0], words[1])) return "no button sends " + words[1] + " to " + words[0];
 		target.SendMessage (words[1]);
 		return "";
 	}

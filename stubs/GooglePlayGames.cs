@@ -57,10 +57,6 @@ namespace GooglePlayGames
 
 		public void ReportScore (long score, string board, Action<bool> callback)
 		{
-			if (!m_authenticated) {
-				callback (false);
-				return;
-			}
 			if (score > BestScore (board)) m_best[board] = score;
 			callback (true);
 		}

@@ -125,7 +125,7 @@ public class GarageTests : SceneTest
 		Assert.Contains ("InfoLabel: Contacting store...", Screen);
 		Wait (0.1f);
 		Assert.DoesNotContain ("InfoScreen", Screen);
-		Do ("UnibillController OnRemoveAds");
+		Do ("UnibillController OnRemoveAds", "GUIManager OnMoreCoins");
 		Wait (16);
 		Assert.DoesNotContain ("InfoScreen", Screen);
 		Assert.Equal (42, GameData.Instance.totalCoins);

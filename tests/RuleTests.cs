@@ -172,7 +172,7 @@ public class RuleTests : SceneTest
 		Assert.Equal ("log: Button 1", log.ToString ().Trim ());
 
 		GameObject effect = CFX_SpawnSystem.GetNextObject (GameManager.Instance.bombExplosion, true);
-		Do (effect.name + " Deactivate");
+		effect.SendMessage ("Deactivate");
 		Assert.False (effect.activeSelf);
 
 		TestSingleton first = TestSingleton.Current;

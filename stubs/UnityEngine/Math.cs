@@ -212,7 +212,7 @@ namespace UnityEngine
 			set { s_seed = value; s_random = new System.Random (value); }
 		}
 
-		public static float value { get { return (float)Generator.NextDouble (); } }
+		public static float value { get { return Generator.Next (0, (1 << 24) + 1) / (float)(1 << 24); } }
 
 		public static int Range (int min, int max)
 		{
@@ -221,7 +221,7 @@ namespace UnityEngine
 
 		public static float Range (float min, float max)
 		{
-			return min + (float)Generator.NextDouble () * (max - min);
+			return min + value * (max - min);
 		}
 	}
 
