@@ -6,7 +6,6 @@ namespace GoogleMobileAds.Api
 {
 	public enum AdPosition
 	{
-		Top,
 		Bottom
 	}
 

@@ -288,7 +288,6 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
 		public static int frameCount { get; private set; }
-		public static float fixedDeltaTime { get { return Engine.FrameTime; } }
 
 		public static float timeScale {
 			get { return s_timeScale; }
@@ -310,12 +309,7 @@ namespace UnityEngine
 		None,
 		Escape,
 		Return,
-		Space,
-		Backspace,
-		LeftArrow,
-		RightArrow,
-		UpArrow,
-		DownArrow
+		Space
 	}
 
 	public static class Input

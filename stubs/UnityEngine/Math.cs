@@ -124,7 +124,6 @@ namespace UnityEngine
 	public static class Mathf
 	{
 		public const float PI = (float)Math.PI;
-		public const float Infinity = float.PositiveInfinity;
 
 		public static float Sin (float f) { return (float)Math.Sin (f); }
 		public static float Abs (float f) { return Math.Abs (f); }

@@ -99,7 +99,6 @@ namespace UnityEngine
 			map[source.transform] = copy.transform;
 			copy.transform.m_localPosition = source.transform.m_localPosition;
 			copy.transform.m_localEuler = source.transform.m_localEuler;
-			copy.transform.m_localScale = source.transform.m_localScale;
 			foreach (Component c in source.m_components) {
 				if (c is Transform) continue;
 				Component clone = (Component)Activator.CreateInstance (c.GetType (), true);
@@ -184,7 +183,6 @@ namespace UnityEngine
 		Transform m_transform;
 
 		public string tag = "Untagged";
-		public int layer;
 
 		public GameObject () : this ("New Game Object")
 		{
@@ -294,10 +292,7 @@ namespace UnityEngine
 		static void Collect<T> (GameObject go, List<T> found, bool includeInactive) where T : class
 		{
 			if (!includeInactive && !go.activeInHierarchy) return;
-			foreach (Component c in go.m_components) {
-				T t = c as T;
-				if (t != null && !c.m_destroyed) found.Add (t);
-			}
+			found.AddRange (go.GetComponents<T> ());
 			foreach (Transform child in go.m_transform.m_children) Collect (child.gameObject, found, includeInactive);
 		}
 
@@ -402,12 +397,10 @@ namespace UnityEngine
 	{
 		internal Vector3 m_localPosition;
 		internal Vector3 m_localEuler;
-		internal Vector3 m_localScale = Vector3.one;
 		[NonSerialized] internal Transform m_parent;
 		[NonSerialized] internal List<Transform> m_children = new List<Transform> ();
 
 		public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
-		public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
 
 		public Vector3 position {
 			get { return m_parent == null ? m_localPosition : m_parent.position + m_localPosition; }
@@ -422,7 +415,6 @@ namespace UnityEngine
 		}
 
 		public Quaternion rotation { get { return Quaternion.Euler (eulerAngles); } set { eulerAngles = value.eulerAngles; } }
-		public Quaternion localRotation { get { return Quaternion.Euler (m_localEuler); } set { m_localEuler = value.eulerAngles; } }
 
 		public Transform parent {
 			get { return m_parent; }
