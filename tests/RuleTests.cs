@@ -73,6 +73,34 @@ public class RuleTests : SceneTest
 	}
 
 	[Fact]
+	public void NitroBoostsSlowMotionFadesTimeAndTheMagnetPullsCoinsFromTheNextLane ()
+	{
+		StartRun (false);
+		Do ("GUIManager OnTurnLeft");
+		GameManager.PowerUpPickedUp (GameManager.PowerUpType.magnet);
+		Do ("GUIManager OnPowerUp");
+		Assert.True (Player.GetComponent<CarController> ().go_Magnet.activeSelf);
+		Assert.True (WaitUntil (() => GameManager.coins == 28, 5));
+		Assert.Contains ("lane: -1", Screen);
+
+		GameManager.PowerUpPickedUp (GameManager.PowerUpType.slow);
+		Do ("GUIManager OnPowerUp");
+		Wait (0.1f);
+		Assert.InRange (Time.timeScale, 0.1f, 0.3f);
+		Wait (0.5f);
+		Assert.Equal (0.66f, Time.timeScale, 3);
+		Assert.True (WaitUntil (() => Time.timeScale == 1, 8));
+
+		GameManager.PowerUpPickedUp (GameManager.PowerUpType.nitro);
+		Do ("GUIManager OnPowerUp");
+		Wait (1.1f);
+		Assert.Equal (GameManager.speed, GameManager.multiplier * 5 + 45);
+		Assert.Equal (70, Camera.main.fieldOfView);
+		Assert.True (WaitUntil (() => !CarController.invincible, 8));
+		Assert.Equal (60, Camera.main.fieldOfView);
+	}
+
+	[Fact]
 	public void TheChasingTruckSmashesObstaclesInItsWay ()
 	{
 		StartRun (false);
