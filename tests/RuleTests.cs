@@ -82,6 +82,7 @@ public class RuleTests : SceneTest
 		Assert.True (Player.GetComponent<CarController> ().go_Magnet.activeSelf);
 		Assert.True (WaitUntil (() => GameManager.coins == 28, 5));
 		Assert.Contains ("lane: -1", Screen);
+		Do ("GUIManager OnTurnLeft");
 
 		GameManager.PowerUpPickedUp (GameManager.PowerUpType.slow);
 		Do ("GUIManager OnPowerUp");
@@ -94,7 +95,7 @@ public class RuleTests : SceneTest
 		GameManager.PowerUpPickedUp (GameManager.PowerUpType.nitro);
 		Do ("GUIManager OnPowerUp");
 		Wait (1.1f);
-		Assert.Equal (GameManager.speed, GameManager.multiplier * 5 + 45);
+		Assert.Equal (GameManager.multiplier * 5 + 45, GameManager.speed);
 		Assert.Equal (70, Camera.main.fieldOfView);
 		Assert.True (WaitUntil (() => !CarController.invincible, 8));
 		Assert.Equal (60, Camera.main.fieldOfView);
