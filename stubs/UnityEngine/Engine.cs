@@ -97,13 +97,13 @@ namespace UnityEngine
 				if (b.m_started && Live (b)) Call (b, "Update", null, false);
 			}
 			foreach (MonoBehaviour b in Behaviours ()) {
-				if (!b.m_destroyed && b.gameObject.activeInHierarchy) {
+				if (Active (b)) {
 					b.RunInvokes ();
 					b.RunCoroutines (false);
 				}
 			}
 			foreach (MonoBehaviour b in Behaviours ()) {
-				if (!b.m_destroyed && b.gameObject.activeInHierarchy) b.RunCoroutines (true);
+				if (Active (b)) b.RunCoroutines (true);
 			}
 			FlushDestroyed ();
 			Input.EndFrame ();
@@ -124,13 +124,18 @@ namespace UnityEngine
 		public static void Broadcast (string message, object value)
 		{
 			foreach (MonoBehaviour b in Behaviours ()) {
-				if (!b.m_destroyed && b.gameObject.activeInHierarchy) Call (b, message, value, false);
+				if (Active (b)) Call (b, message, value, false);
 			}
+		}
+
+		static bool Active (MonoBehaviour b)
+		{
+			return !b.m_destroyed && b.gameObject.activeInHierarchy;
 		}
 
 		static bool Live (MonoBehaviour b)
 		{
-			return !b.m_destroyed && b.m_enabled && b.gameObject.activeInHierarchy;
+			return Active (b) && b.m_enabled;
 		}
 
 		static List<MonoBehaviour> Behaviours ()
