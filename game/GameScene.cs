@@ -12,27 +12,16 @@ public static class GameScene
 {
 	public static List<GameObject> Panels = new List<GameObject> ();
 
-	/// <summary>The buttons the scene wires: each object with the messages its buttons send it.</summary>
-	static readonly string[] s_buttons = {
-		"GUIManager OnStartGame OnGarage OnSettings OnRate OnQuitGameYes OnQuitGameNo OnCars OnBoosts OnStore OnToggleMusic OnToggleSound OnClose OnResetHighscore OnCredits OnCloseCredits OnResume OnRevive OnDontRevive OnHome OnSwitchControls OnControlA OnControlB OnPause OnPowerUp OnTurnLeft OnTurnRight",
-		"GameManager OnGameCenter OnGameCenterLogout",
-		"GoogleMobileAdsController OnEnterCredits OnCloseCredits",
-		"UnibillController OnRemoveAds OnBuyNuts1 OnBuyNuts2 OnBuyNuts3 OnRestorePurchases",
-		"CarViewer NextCar PreviousCar SelectCar OnBuy OnCancel",
-		"ShopItemHeadstart OnSelect OnBuy OnDeselect", "ShopItemRevive OnSelect OnBuy OnDeselect", "ShopItemMagnet OnSelect OnBuy OnDeselect",
-		"ShopItemNitro OnSelect OnBuy OnDeselect", "ShopItemSlowdown OnSelect OnBuy OnDeselect", "ShopItemBomb OnSelect OnBuy OnDeselect",
-		"UpgradeBomb OnClick", "UpgradeNitro OnClick", "UpgradeSlowdown OnClick", "UpgradeMagnet OnClick",
-		"ColorToggle0 OnClick", "ColorToggle1 OnClick", "ColorToggle2 OnClick", "ColorToggle3 OnClick", "MusicToggle OnClick", "SoundToggle OnClick",
-		"Title TurnLeft TurnRight", "UITest OnTestClick"
-	};
+	/// <summary>Each button the scene places, with the messages a tap on it sends ("object method").</summary>
+	static List<KeyValuePair<GameObject, string[]>> s_buttons = new List<KeyValuePair<GameObject, string[]>> ();
 
-	public static bool IsButton (string target, string message)
+	/// <summary>The messages of a button on the screen that sends this one, or null when none does.</summary>
+	public static string[] Tap (string target, string message)
 	{
-		foreach (string button in s_buttons) {
-			string[] words = button.Split (' ');
-			if (words[0] == target && Array.IndexOf (words, message, 1) > 0) return true;
+		foreach (KeyValuePair<GameObject, string[]> button in s_buttons) {
+			if (button.Key.activeInHierarchy && Array.IndexOf (button.Value, target + " " + message) >= 0) return button.Value;
 		}
-		return false;
+		return null;
 	}
 
 	static Transform s_root;
@@ -48,6 +37,17 @@ public static class GameScene
 		GameObject go = new GameObject (name, components);
 		if (parent != null) go.transform.parent = parent;
 		return go;
+	}
+
+	static GameObject Button (GameObject go, params string[] messages)
+	{
+		s_buttons.Add (new KeyValuePair<GameObject, string[]> (go, messages));
+		return go;
+	}
+
+	static GameObject Button (string name, Transform parent, params string[] messages)
+	{
+		return Button (Make (name, parent), messages);
 	}
 
 	static GameObject At (GameObject go, float x, float y, float z)
@@ -126,6 +126,7 @@ public static class GameScene
 	static void BuildGame ()
 	{
 		Panels.Clear ();
+		s_buttons.Clear ();
 		GameObject coinPickup = Effect ("CoinPickup");
 		GameObject sparks = Effect ("Sparks");
 
@@ -411,12 +412,24 @@ public static class GameScene
 		gui.mainMenuBuyableShopItemsLabel = Label ("GarageBadgeLabel", gui.mainMenu.transform);
 		gui.gameCenterLogin = Sprite ("GameCenterLogin", gui.mainMenu.transform);
 		gui.gameCenterLeaderboardLabel = Label ("LeaderboardLabel", gui.mainMenu.transform, "Leaderboard");
-		gui.windowQuit = Panel ("WindowQuit", gui.mainMenu.transform, false);
+		Transform menu = gui.mainMenu.transform;
+		Button ("StartButton", menu, "GUIManager OnStartGame");
+		Button ("GarageButton", menu, "GUIManager OnGarage");
+		Button ("SettingsButton", menu, "GUIManager OnSettings");
+		Button ("RateButton", menu, "GUIManager OnRate");
+		Button (gui.gameCenterLogin.gameObject, "GameManager OnGameCenter");
+		Button (gui.gameCenterLeaderboardLabel.gameObject, "GameManager OnGameCenter");
+		Button ("TitleLeftButton", menu, "Title TurnLeft");
+		Button ("TitleRightButton", menu, "Title TurnRight");
+		gui.windowQuit = Panel ("WindowQuit", menu, false);
 		Label ("QuitLabel", gui.windowQuit.transform, "Quit the game?");
-		Make ("UITest", gui.mainMenu.transform).AddComponent<UITest> ().m_buttonNumber = 1;
+		Button ("QuitYesButton", gui.windowQuit.transform, "GUIManager OnQuitGameYes");
+		Button ("QuitNoButton", gui.windowQuit.transform, "GUIManager OnQuitGameNo");
+		Button (Make ("UITest", menu), "UITest OnTestClick").AddComponent<UITest> ().m_buttonNumber = 1;
 
 		gui.headsUpDisplay = Panel ("HUD", s_root, false);
 		Transform hud = gui.headsUpDisplay.transform;
+		Button ("PauseButton", hud, "GUIManager OnPause");
 		gui.distanceLabel = Label ("DistanceLabel", hud);
 		gui.multiplierLabel = Label ("MultiplierLabel", hud);
 		gui.pointsLabel = Label ("PointsLabel", hud);
@@ -429,31 +442,47 @@ public static class GameScene
 		gui.countdownLabel.gameObject.SetActive (false);
 
 		gui.tapControls = Panel ("TapControls", s_root, false);
-		gui.buttonPowerUp = Make ("ButtonPowerUp", gui.tapControls.transform);
+		Button ("TurnLeftButton", gui.tapControls.transform, "GUIManager OnTurnLeft");
+		Button ("TurnRightButton", gui.tapControls.transform, "GUIManager OnTurnRight");
+		gui.buttonPowerUp = Button ("ButtonPowerUp", gui.tapControls.transform, "GUIManager OnPowerUp");
 		gui.buttonPowerUpImage = Tweened (Sprite ("ButtonPowerUpImage", gui.tapControls.transform)).gameObject;
 		gui.tapControlsAlternative = Panel ("TapControlsAlternative", s_root, false);
-		gui.buttonPowerUpAlternative = Make ("ButtonPowerUpAlternative", gui.tapControlsAlternative.transform);
+		Button ("TurnLeftButtonAlternative", gui.tapControlsAlternative.transform, "GUIManager OnTurnLeft");
+		Button ("TurnRightButtonAlternative", gui.tapControlsAlternative.transform, "GUIManager OnTurnRight");
+		gui.buttonPowerUpAlternative = Button ("ButtonPowerUpAlternative", gui.tapControlsAlternative.transform, "GUIManager OnPowerUp");
 		gui.buttonPowerUpAlternativeImage = Tweened (Sprite ("ButtonPowerUpAlternativeImage", gui.tapControlsAlternative.transform)).gameObject;
 
 		gui.pauseMenu = Panel ("PauseMenu", s_root, false);
 		Label ("PauseLabel", gui.pauseMenu.transform, "Paused");
+		Button ("ResumeButton", gui.pauseMenu.transform, "GUIManager OnResume");
+		Button ("PauseHomeButton", gui.pauseMenu.transform, "GUIManager OnHome");
+		Button ("PauseSettingsButton", gui.pauseMenu.transform, "GUIManager OnSettings");
 
 		gui.optionsPanel = Panel ("OptionsPanel", s_root, false);
 		Transform options = gui.optionsPanel.transform;
-		gui.musicToggle = Make ("MusicToggle", options).AddComponent<UIToggle> ();
+		gui.musicToggle = Button ("MusicToggle", options, "MusicToggle OnClick").AddComponent<UIToggle> ();
 		gui.musicToggle.onChange.Add (new EventDelegate (gui, "OnToggleMusic"));
-		gui.soundToggle = Make ("SoundToggle", options).AddComponent<UIToggle> ();
+		gui.soundToggle = Button ("SoundToggle", options, "SoundToggle OnClick").AddComponent<UIToggle> ();
 		gui.soundToggle.onChange.Add (new EventDelegate (gui, "OnToggleSound"));
 		gui.buttonControlsA = Sprite ("ButtonControlsA", options);
+		Button (gui.buttonControlsA.gameObject, "GUIManager OnControlA");
 		gui.buttonControlsB = Sprite ("ButtonControlsB", options);
+		Button (gui.buttonControlsB.gameObject, "GUIManager OnControlB");
+		Button ("SwitchControlsButton", options, "GUIManager OnSwitchControls");
+		Button ("ResetHighscoreButton", options, "GUIManager OnResetHighscore");
+		Button ("CreditsButton", options, "GUIManager OnCredits", "GoogleMobileAdsController OnEnterCredits");
+		Button ("CloseButton", options, "GUIManager OnClose");
 		gui.controlsASprite = Sprite ("ControlsASprite", options);
 		gui.controlsBSprite = Sprite ("ControlsBSprite", options);
-		gui.optionsGameCenterButton = Make ("OptionsGameCenterButton", options);
+		gui.optionsGameCenterButton = Button ("OptionsGameCenterButton", options, "GameManager OnGameCenterLogout");
 		gui.optionsGameCenterIcon = Sprite ("OptionsGameCenterIcon", gui.optionsGameCenterButton.transform);
 		Label ("SignOutLabel", gui.optionsGameCenterButton.transform, "Sign out");
 
 		gui.scoreScreen = Panel ("ScoreScreen", s_root, false);
 		Transform score = gui.scoreScreen.transform;
+		Button ("ScoreStartButton", score, "GUIManager OnStartGame");
+		Button ("ScoreHomeButton", score, "GUIManager OnHome");
+		Button ("ScoreGarageButton", score, "GUIManager OnGarage");
 		gui.scoreScreenPointsLabel = Label ("ScorePointsLabel", score);
 		gui.scoreScreenDistanceLabel = Label ("ScoreDistanceLabel", score);
 		gui.scoreScreenScoreLabel = Label ("ScoreLabel", score);
@@ -467,6 +496,8 @@ public static class GameScene
 
 		gui.continueWindow = Panel ("ContinueWindow", s_root, false);
 		Transform revive = gui.continueWindow.transform;
+		Button ("ReviveButton", revive, "GUIManager OnRevive");
+		Button ("DontReviveButton", revive, "GUIManager OnDontRevive");
 		gui.creditLabel = Label ("ReviveLeftLabel", revive);
 		gui.costLabel = Label ("ReviveCostLabel", revive);
 		gui.continueTimer = Tweened (Sprite ("ContinueTimer", revive));
@@ -474,6 +505,7 @@ public static class GameScene
 
 		gui.creditsScreen = Panel ("CreditsScreen", s_root, false);
 		Label ("CreditsLabel", gui.creditsScreen.transform, "Credits");
+		Button ("CloseCreditsButton", gui.creditsScreen.transform, "GUIManager OnCloseCredits", "GoogleMobileAdsController OnCloseCredits");
 		gui.loadingScreen = Panel ("InfoScreen", s_root, false);
 		gui.infoScreenLabel = Label ("InfoLabel", gui.loadingScreen.transform);
 		gui.screenCapture = Make ("ScreenCapture", s_root).AddComponent<UITexture> ();
@@ -481,6 +513,10 @@ public static class GameScene
 
 		gui.garagePanel = Panel ("GaragePanel", s_root, false);
 		gui.shopCoinsLabel = Label ("ShopCoinsLabel", gui.garagePanel.transform);
+		Button ("GarageHomeButton", gui.garagePanel.transform, "GUIManager OnHome");
+		Button ("CarsButton", gui.garagePanel.transform, "GUIManager OnCars");
+		Button ("BoostsButton", gui.garagePanel.transform, "GUIManager OnBoosts");
+		Button ("StoreButton", gui.garagePanel.transform, "GUIManager OnStore");
 		gui.pageCars = Panel ("PageCars", gui.garagePanel.transform, false);
 		BuildCarViewer (gui.pageCars.transform, carManager, car);
 		gui.pageBoosts = Panel ("PageBoosts", gui.garagePanel.transform, true);
@@ -491,12 +527,12 @@ public static class GameScene
 
 		gui.pageStore = Panel ("PageStore", gui.garagePanel.transform, false);
 		gui.pageStore.AddComponent<UIGrid> ();
-		gui.shopRemoveAdsGO = Make ("RemoveAds", gui.pageStore.transform);
+		gui.shopRemoveAdsGO = Button ("RemoveAds", gui.pageStore.transform, "UnibillController OnRemoveAds");
 		gui.shopRemoveAdsCostLabel = Label ("RemoveAdsCostLabel", gui.shopRemoveAdsGO.transform);
 		int[] nuts = { 5000, 12000, 30000 };
 		gui.shopNutPackages = new ShopItemNutPackage[nuts.Length];
 		for (int i = 0; i < nuts.Length; i++) {
-			ShopItemNutPackage package = Make ("NutPackage" + (i + 1), gui.pageStore.transform).AddComponent<ShopItemNutPackage> ();
+			ShopItemNutPackage package = Button ("NutPackage" + (i + 1), gui.pageStore.transform, "UnibillController OnBuyNuts" + (i + 1)).AddComponent<ShopItemNutPackage> ();
 			package.nutAmount = nuts[i];
 			package.icon = Sprite ("NutPackage" + (i + 1) + "Icon", package.transform, "nuts" + (i + 1));
 			package.nameLabel = Label ("NutPackage" + (i + 1) + "Name", package.transform, "Nut package " + (i + 1));
@@ -504,6 +540,7 @@ public static class GameScene
 			package.costLabel = Label ("NutPackage" + (i + 1) + "Cost", package.transform);
 			gui.shopNutPackages[i] = package;
 		}
+		Button ("RestoreButton", gui.pageStore.transform, "UnibillController OnRestorePurchases");
 	}
 
 	static void BuildCarViewer (Transform page, CarManager carManager, CarController car)
@@ -512,11 +549,14 @@ public static class GameScene
 		Make ("CarModel", viewer.transform).AddComponent<MeshFilter> ();
 		viewer.carManager = carManager;
 		viewer.carController = car;
+		Button ("NextCarButton", page, "CarViewer NextCar");
+		Button ("PreviousCarButton", page, "CarViewer PreviousCar");
+		Button ("SelectCarButton", page, "CarViewer SelectCar");
 		viewer.m_carMaterial = new Material ();
 		viewer.m_carMaterial.name = "Car";
 		viewer.gridColorToggles = Make ("ColorToggles", page).AddComponent<UIGrid> ();
 		for (int i = 0; i < 4; i++) {
-			UIToggle toggle = Make ("ColorToggle" + i, viewer.gridColorToggles.transform).AddComponent<UIToggle> ();
+			UIToggle toggle = Button ("ColorToggle" + i, viewer.gridColorToggles.transform, "ColorToggle" + i + " OnClick").AddComponent<UIToggle> ();
 			toggle.onChange.Add (new EventDelegate (viewer, "OnChangeSkin"));
 			Sprite ("Color1", toggle.transform);
 			Sprite ("Color2", toggle.transform);
@@ -529,6 +569,8 @@ public static class GameScene
 		Panels.Add (viewer.windowBuy.gameObject);
 		viewer.labelBuyHeadline = Label ("BuyHeadlineLabel", viewer.windowBuy.transform);
 		viewer.labelBuyMessage = Label ("BuyMessageLabel", viewer.windowBuy.transform);
+		Button ("BuyButton", viewer.windowBuy.transform, "CarViewer OnBuy");
+		Button ("CancelButton", viewer.windowBuy.transform, "CarViewer OnCancel");
 	}
 
 	static ShopItem MakeShopItem (ShopItem.Type type, Transform page)
@@ -537,13 +579,14 @@ public static class GameScene
 		ShopItem item = Make (prefix, page).AddComponent<ShopItem> ();
 		item.type = type;
 		item.icon = Sprite (prefix + "Icon", item.transform, type.ToString ().ToLower ()).gameObject;
-		item.buttonOpen = Make (prefix + "Open", item.transform);
-		item.buttonBuy = Make (prefix + "Buy", item.transform).AddComponent<UIButton> ();
+		item.buttonOpen = Button (prefix + "Open", item.transform, prefix + " OnSelect");
+		item.buttonBuy = Button (prefix + "Buy", item.transform, prefix + " OnBuy").AddComponent<UIButton> ();
 		item.name = Label (prefix + "Name", item.transform, type.ToString ());
 		item.amount = Label (prefix + "Amount", item.transform);
 		item.duration = Label (prefix + "Duration", item.transform);
 		item.cost = Label (prefix + "Cost", item.transform);
 		item.description = Label (prefix + "Description", item.transform, type == ShopItem.Type.Headstart ? "Start with a boost" : type == ShopItem.Type.Revive ? "Drive on after a crash" : "");
+		Button (item.description.gameObject, prefix + " OnDeselect");
 		item.level = Make (prefix + "Level", item.transform).AddComponent<UISlider> ();
 		Tweened (Sprite (prefix + "Background", item.transform));
 		return item;
@@ -560,7 +603,7 @@ public static class GameScene
 		item.cost = Label (prefix + "Cost", item.transform);
 		item.level = Make (prefix + "Level", item.transform).AddComponent<UISlider> ();
 		item.buttonUpgrade = Sprite ("Upgrade" + name, item.transform, "button").gameObject;
-		item.buttonUpgrade.AddComponent<ShopItemButton> ();
+		Button (item.buttonUpgrade, "Upgrade" + name + " OnClick").AddComponent<ShopItemButton> ();
 		Label ("Upgrade" + name + "Label", item.buttonUpgrade.transform, "Upgrade");
 	}
 }

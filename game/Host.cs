@@ -35,10 +35,12 @@ public static class Host
 			Engine.Frame ();
 			return "";
 		}
-		GameObject target = GameObject.Find (words[0]);
-		if (target == null) return "no object named " + words[0] + " on the screen";
-		if (!GameScene.IsButton (words[0], words[1])) return "no button sends " + words[1] + " to " + words[0];
-		target.SendMessage (words[1]);
+		string[] messages = GameScene.Tap (words[0], words[1]);
+		if (messages == null) return "no button on the screen sends " + words[1] + " to " + words[0];
+		foreach (string message in messages) {
+			string[] parts = message.Split (' ');
+			GameObject.Find (parts[0]).SendMessage (parts[1]);
+		}
 		return "";
 	}
 
@@ -64,8 +66,68 @@ public static class Host
 			if (image.activeInHierarchy) powerUp = image.GetComponent<UISprite> ().spriteName;
 		}
 		screen.AppendLine ("power-up button: " + powerUp);
+		GameManager.GameStates state = GameManager.currentState;
+		if (state == GameManager.GameStates.introPlaying || state == GameManager.GameStates.gamePlaying || state == GameManager.GameStates.pauseMenu || state == GameManager.GameStates.gameOver) {
+			Vector3 car = GameManager.Instance.player.transform.position, truck = EnemyController.instance.transform.position;
+			screen.AppendLine (Road (car));
+			screen.AppendLine ("truck: " + (car.z - truck.z).ToString ("0.0", CultureInfo.InvariantCulture) + " behind in lane " + Mathf.RoundToInt (truck.x / 3));
+		}
+		CarManager cars = UnityEngine.Object.FindObjectOfType<CarManager> ();
+		CarViewer viewer = UnityEngine.Object.FindObjectOfType<CarViewer> ();
+		if (viewer != null) {
+			Mesh mesh = viewer.GetComponentInChildren<MeshFilter> ().sharedMesh;
+			foreach (Car shown in cars.m_cars) {
+				foreach (Car.Skin skin in shown.m_skins) {
+					if (shown.m_mesh == mesh && skin.m_texture == viewer.m_carMaterial.mainTexture.name) screen.AppendLine ("car: viewing " + shown.m_name + ", " + skin.m_name);
+				}
+			}
+		} else if (GUIManager.Instance != null && !GUIManager.Instance.garagePanel.activeInHierarchy) {
+			Car driven = cars.m_cars[cars.m_currentCar];
+			screen.AppendLine ("car: " + driven.m_name + ", " + driven.m_skins[cars.m_currentSkin].m_name);
+		}
+		StringBuilder toggles = new StringBuilder ();
+		foreach (UIToggle toggle in UnityEngine.Object.FindObjectsOfType (typeof(UIToggle))) {
+			toggles.Append (toggles.Length > 0 ? ", " : "").Append (toggle.name + (toggle.value ? " on" : " off"));
+		}
+		if (toggles.Length > 0) screen.AppendLine ("toggles: " + toggles);
+		if (Time.timeScale != 1) screen.AppendLine ("time scale: " + Time.timeScale.ToString ("0.00", CultureInfo.InvariantCulture));
 		GoogleMobileAds.Api.BannerView banner = GoogleMobileAds.Api.BannerView.current;
 		screen.AppendLine ("banner: " + (banner == null ? "none" : banner.shown ? "shown" : "hidden"));
 		return screen.ToString ();
+	}
+
+	/// <summary>The stage, the bend, and in each lane the nearest thing ahead of the car within one obstacle set.</summary>
+	static string Road (Vector3 car)
+	{
+		LevelManager level = UnityEngine.Object.FindObjectOfType<LevelManager> ();
+		BendController bend = UnityEngine.Object.FindObjectOfType<BendController> ();
+		StringBuilder road = new StringBuilder ("road: " + level.stages[level.currentStage].name + "  bend " + bend.materials[0].GetVector ("_QOffset").x.ToString ("0.00", CultureInfo.InvariantCulture));
+		for (int lane = -2; lane <= 2; lane++) {
+			string nearest = "-";
+			float nearestDistance = 120;
+			foreach (Collider collider in UnityEngine.Object.FindObjectsOfType (typeof(Collider))) {
+				float distance = collider.transform.position.z - car.z;
+				string thing = collider.enabled ? Thing (collider.gameObject) : null;
+				if (thing != null && distance > 0 && distance <= nearestDistance && Mathf.RoundToInt (collider.transform.position.x / 3) == lane) {
+					nearest = thing + " " + Mathf.RoundToInt (distance);
+					nearestDistance = distance;
+				}
+			}
+			road.Append ("  " + lane + ": " + nearest);
+		}
+		return road.ToString ();
+	}
+
+	static string Thing (GameObject go)
+	{
+		Coin coin = go.GetComponent<Coin> ();
+		if (coin != null || go.GetComponent<PowerUpContainer> () != null) {
+			if (!go.GetComponentInChildren<Renderer> ().enabled) return null;
+			return coin == null ? "power-up crate" : coin.golden ? "golden nut" : "nut";
+		}
+		if (go.CompareTag ("StaticObstacle")) return "static obstacle";
+		if (go.CompareTag ("Destructible")) return "destructible";
+		if (!go.CompareTag ("Obstacle")) return null;
+		return go.transform.parent != null && go.transform.parent.CompareTag ("Animated") ? "animated obstacle" : "obstacle";
 	}
 }

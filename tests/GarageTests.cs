@@ -115,7 +115,7 @@ public class GarageTests : SceneTest
 	[Fact]
 	public void TheStoreShowsPricesAndTheUnpaidStandInCreditsNothing ()
 	{
-		Returning (d => { d.totalCoins = 42; });
+		Returning (d => { d.totalCoins = 42; d.revive = 1; });
 		Do ("GUIManager OnGarage", "GUIManager OnStore");
 		Assert.Contains ("NutPackage1Cost: $0.99", Screen);
 		Assert.Contains ("NutPackage3Amount: 30000", Screen);
@@ -126,9 +126,11 @@ public class GarageTests : SceneTest
 		Wait (0.1f);
 		Assert.DoesNotContain ("InfoScreen", Screen);
 		Do ("UnibillController OnRemoveAds", "GUIManager OnMoreCoins");
+		Assert.Equal ("no button on the screen sends OnRevive to GUIManager", Do ("GUIManager OnRevive"));
 		Wait (16);
 		Assert.DoesNotContain ("InfoScreen", Screen);
 		Assert.Equal (42, GameData.Instance.totalCoins);
+		Assert.Equal (1, GameData.Instance.revive);
 		Assert.False (GameData.Instance.isPremium);
 
 		Do ("UnibillController OnRestorePurchases");

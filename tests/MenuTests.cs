@@ -47,7 +47,7 @@ public class MenuTests : SceneTest
 		Assert.Equal (1, GameData.Instance.controlScheme);
 		Assert.True (SoundManager.mutedMusic);
 
-		Do ("GUIManager OnSwitchControls", "GUIManager OnCredits");
+		Do ("GUIManager OnSettings", "GUIManager OnSwitchControls", "GUIManager OnCredits");
 		Assert.Equal (0, GameData.Instance.controlScheme);
 		Assert.Contains ("CreditsLabel: Credits", Screen);
 		Do ("GUIManager OnCloseCredits");
@@ -97,15 +97,16 @@ public class MenuTests : SceneTest
 	public void TheBannerShowsInMenusPauseAndScoreAndHidesInPlayAndCredits ()
 	{
 		Assert.Contains ("banner: shown", Screen);
-		Do ("GUIManager OnCredits", "GoogleMobileAdsController OnEnterCredits");
+		Do ("GUIManager OnSettings", "GUIManager OnCredits");
 		Assert.Contains ("banner: hidden", Screen);
-		Do ("GUIManager OnCloseCredits", "GoogleMobileAdsController OnCloseCredits");
+		Do ("GUIManager OnCloseCredits", "GUIManager OnClose");
 		Assert.Contains ("banner: shown", Screen);
 
 		StartRun (false);
 		Assert.Contains ("banner: hidden", Screen);
 		Do ("GUIManager OnPause");
 		Assert.Contains ("banner: shown", Screen);
+		Wait (0.1f);
 		Do ("GUIManager OnResume");
 		Wait (3.2f);
 		Assert.Contains ("banner: hidden", Screen);

@@ -272,7 +272,9 @@ public class RunTests : SceneTest
 		Assert.Equal (GameManager.GameStates.gamePlaying, State);
 		Assert.True (GameManager.miles > miles);
 
-		Do ("GUIManager OnPause", "GUIManager OnHome");
+		Do ("GUIManager OnPause");
+		Wait (0.1f);
+		Do ("GUIManager OnHome");
 		Assert.Equal (GameManager.GameStates.mainMenu, State);
 		Assert.Equal (0, GameManager.speed);
 		Assert.Equal (Vector3.zero, Player.transform.position);
@@ -292,7 +294,9 @@ public class RunTests : SceneTest
 		Assert.Equal (-2, bend.materials[1].GetVector ("_QOffset").y);
 		Assert.Equal (Mathf.Repeat (bend.materials[0].GetVector ("_QOffset").x, 360), bend.skybox.eulerAngles.y, 3);
 
-		Do ("GUIManager OnPause", "GUIManager OnHome");
+		Do ("GUIManager OnPause");
+		Wait (0.1f);
+		Do ("GUIManager OnHome");
 		Assert.Equal (0, bend.materials[0].GetVector ("_QOffset").x);
 		Assert.Equal (0, bend.skybox.eulerAngles.y);
 	}
