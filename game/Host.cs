@@ -48,7 +48,7 @@ public static class Host
 	{
 		StringBuilder screen = new StringBuilder ();
 		string lane = "-";
-		if (GameManager.Instance != null && GameManager.Instance.player != null) lane = Mathf.RoundToInt (GameManager.Instance.player.transform.position.x / 3).ToString ();
+		if (GameManager.Instance != null && GameManager.Instance.player != null) lane = Lane (GameManager.Instance.player.transform.position).ToString ();
 		screen.AppendLine ("state: " + GameManager.currentState);
 		screen.AppendLine ("miles: " + GameManager.miles.ToString ("0.00", CultureInfo.InvariantCulture) + "  speed: " + GameManager.speed.ToString ("0.0", CultureInfo.InvariantCulture) + "  multiplier: " + GameManager.multiplier + "x  nuts: " + (GameData.Instance != null ? GameData.Instance.totalCoins : 0) + "  run nuts: " + GameManager.coins + "  lane: " + lane);
 		StringBuilder open = new StringBuilder ();
@@ -70,7 +70,7 @@ public static class Host
 		if (state == GameManager.GameStates.introPlaying || state == GameManager.GameStates.gamePlaying || state == GameManager.GameStates.pauseMenu || state == GameManager.GameStates.gameOver) {
 			Vector3 car = GameManager.Instance.player.transform.position, truck = EnemyController.instance.transform.position;
 			screen.AppendLine (Road (car));
-			screen.AppendLine ("truck: " + (car.z - truck.z).ToString ("0.0", CultureInfo.InvariantCulture) + " behind in lane " + Mathf.RoundToInt (truck.x / 3));
+			screen.AppendLine ("truck: " + (car.z - truck.z).ToString ("0.0", CultureInfo.InvariantCulture) + " behind in lane " + Lane (truck));
 		}
 		CarManager cars = UnityEngine.Object.FindObjectOfType<CarManager> ();
 		CarViewer viewer = UnityEngine.Object.FindObjectOfType<CarViewer> ();
@@ -102,20 +102,24 @@ public static class Host
 		LevelManager level = UnityEngine.Object.FindObjectOfType<LevelManager> ();
 		BendController bend = UnityEngine.Object.FindObjectOfType<BendController> ();
 		StringBuilder road = new StringBuilder ("road: " + level.stages[level.currentStage].name + "  bend " + bend.materials[0].GetVector ("_QOffset").x.ToString ("0.00", CultureInfo.InvariantCulture));
-		for (int lane = -2; lane <= 2; lane++) {
-			string nearest = "-";
-			float nearestDistance = 120;
-			foreach (Collider collider in UnityEngine.Object.FindObjectsOfType (typeof(Collider))) {
-				float distance = collider.transform.position.z - car.z;
-				string thing = collider.enabled ? Thing (collider.gameObject) : null;
-				if (thing != null && distance > 0 && distance <= nearestDistance && Mathf.RoundToInt (collider.transform.position.x / 3) == lane) {
-					nearest = thing + " " + Mathf.RoundToInt (distance);
-					nearestDistance = distance;
-				}
+		string[] nearest = { "-", "-", "-", "-", "-" };
+		float[] nearestDistance = { 120, 120, 120, 120, 120 };
+		foreach (Collider collider in UnityEngine.Object.FindObjectsOfType (typeof(Collider))) {
+			int lane = Lane (collider.transform.position) + 2;
+			float distance = collider.transform.position.z - car.z;
+			string thing = collider.enabled ? Thing (collider.gameObject) : null;
+			if (thing != null && lane >= 0 && lane < 5 && distance > 0 && distance <= nearestDistance[lane]) {
+				nearest[lane] = thing + " " + Mathf.RoundToInt (distance);
+				nearestDistance[lane] = distance;
 			}
-			road.Append ("  " + lane + ": " + nearest);
 		}
+		for (int lane = 0; lane < 5; lane++) road.Append ("  " + (lane - 2) + ": " + nearest[lane]);
 		return road.ToString ();
+	}
+
+	static int Lane (Vector3 position)
+	{
+		return Mathf.RoundToInt (position.x / 3);
 	}
 
 	static string Thing (GameObject go)
