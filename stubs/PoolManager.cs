@@ -1,6 +1,6 @@
 // Small working replacement for PoolManager, written from its callers in src/: a SpawnPool
-// registers under its poolName, Spawn reuses a despawned instance of a prefab or makes one, and
-// Despawn puts it away again.
+// registers under its poolName, Spawn reuses a despawned instance of a prefab or makes one, placed
+// where the prefab is, and Despawn puts it away again.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -42,6 +42,8 @@ namespace PathologicalGames
 				instance.parent = transform;
 				m_instances.Add (new KeyValuePair<Transform, Transform> (prefab, instance));
 			}
+			instance.position = prefab.position;
+			instance.rotation = prefab.rotation;
 			instance.gameObject.SetActive (true);
 			instance.gameObject.BroadcastMessage ("OnSpawned", null, SendMessageOptions.DontRequireReceiver);
 			return instance;

@@ -300,4 +300,20 @@ public class RunTests : SceneTest
 		Assert.Equal (0, bend.materials[0].GetVector ("_QOffset").x);
 		Assert.Equal (0, bend.skybox.eulerAngles.y);
 	}
+
+	[Fact]
+	public void HomeAfterARunLaysTheFirstTwoSceneriesAtTheStart ()
+	{
+		StartRun (true);
+		Wait (30);
+		Do ("GUIManager OnPause");
+		Wait (0.1f);
+		Do ("GUIManager OnHome");
+
+		List<float> starts = new List<float> ();
+		foreach (Transform scenery in LevelManager.sceneryParent) {
+			if (scenery.gameObject.activeSelf) starts.Add (scenery.position.z);
+		}
+		Assert.Equal (new List<float> { 0, 120 }, starts);
+	}
 }
