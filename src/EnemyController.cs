@@ -24,7 +24,7 @@ public class EnemyController : MonoBehaviour {
 	
 	void Awake(){ // Destroyable Singleton
 		if (instance != null){
-			Destroy(instance);
+			Destroy(this);
 		}
 		else{
 			instance = this;

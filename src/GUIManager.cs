@@ -104,7 +104,7 @@ public class GUIManager : MonoBehaviour
 	{
 		// Only the first instance is kept as Instance. It persists across scene loads.
 		if(Instance != null) {
-			Destroy(Instance);
+			Destroy(this);
 		} else {
 			Instance = this;
 		}

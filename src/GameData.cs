@@ -59,7 +59,7 @@ public class GameData : MonoBehaviour {
 
     void Awake() {
         if(Instance != null)
-            Destroy(Instance);
+            Destroy(this);
         else
             Instance = this;
         

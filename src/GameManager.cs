@@ -131,7 +131,7 @@ public class GameManager : MonoBehaviour
 		
         if (Instance != null) 
 		{
-            Destroy(Instance);
+            Destroy(this);
         } 
 		else 
 		{

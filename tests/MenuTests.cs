@@ -22,6 +22,26 @@ public class MenuTests : SceneTest
 	}
 
 	[Fact]
+	public void ASecondLoadOfTheSceneKeepsTheFirstManagersAndTheirProgress ()
+	{
+		GameManager game = GameManager.Instance;
+		GUIManager gui = GUIManager.Instance;
+		GameData data = GameData.Instance;
+		EnemyController truck = EnemyController.instance;
+		data.totalCoins = 777;
+
+		Engine.LoadLevel ("Game");
+		Wait (0.1f);
+
+		Assert.True (GameManager.Instance == game && GUIManager.Instance == gui && GameData.Instance == data && EnemyController.instance == truck);
+		Assert.True (game != null && gui != null && data != null && truck != null);
+		foreach (System.Type type in new System.Type[] { typeof(GameManager), typeof(GUIManager), typeof(GameData), typeof(EnemyController) }) {
+			Assert.Single (Object.FindObjectsOfType (type));
+		}
+		Assert.Equal (777, GameData.Instance.totalCoins);
+	}
+
+	[Fact]
 	public void TheGarageBadgeGivesWayToTheGarageLabelWhenNothingIsAffordable ()
 	{
 		Returning (d => { d.totalCoins = 499; });
