@@ -120,13 +120,13 @@ public class GUIManager : MonoBehaviour
 		
 		OnConfigureControls();
 				
-		// The garage must be active here: FindObjectsOfType on the next line finds only active
+		// The garage must be active here: GetComponentsInChildren on the next line finds only active
 		// objects, and the shop items live inside the garage.
 		NGUITools.SetActive(garagePanel, true);
 				 
-		// The order of this array is the order used for the powerUpValues indices in
-		// UpdateShopItem(int) and OnShopItemBuy(int).
-		shopItemPowerUpArray = FindObjectsOfType(typeof(ShopItemPowerUp)) as ShopItemPowerUp[];
+		// The order of this array, the items' order in the garage, is the order used for the
+		// powerUpValues indices in UpdateShopItem(int) and OnShopItemBuy(int).
+		shopItemPowerUpArray = garagePanel.GetComponentsInChildren<ShopItemPowerUp>();
 		for(int i = 0; i < shopItemPowerUpArray.Length; i++) {
 			shopItemPowerUpArray[i].buttonUpgrade.GetComponentInChildren<ShopItemButton>().ButtonIntValue = i;
 		}
