@@ -58,7 +58,7 @@ public static class Host
 		screen.AppendLine ("open: " + open);
 		screen.AppendLine ("labels:");
 		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType (typeof(UILabel))) {
-			if (label.enabled) screen.AppendLine ("  " + label.gameObject.name + ": " + label.text);
+			if (label.enabled) screen.AppendLine ("  " + label.gameObject.name + ": " + label.text + (label.color.a < 1 && label.text.Length > 0 ? " (dimmed)" : ""));
 		}
 		string powerUp = "none";
 		if (GUIManager.Instance != null) {

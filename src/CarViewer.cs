@@ -184,6 +184,7 @@ public class CarViewer : MonoBehaviour {
 
                 buyCost = carManager.m_cars[m_viewedCar].m_cost;
                 labelCost.text = "*" + buyCost.ToString();
+                labelCost.color = new Color(labelCost.color.r, labelCost.color.g, labelCost.color.b, 1f);
             }
 
             m_viewedSkin = 0;
