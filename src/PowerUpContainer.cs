@@ -42,9 +42,10 @@ public class PowerUpContainer : MonoBehaviour {
 				// Pans the sound by x position, so x = 6 gives a pan of 0.5.
 				source.pan = transform.position.x / 12f;
 			}
-			// Only the renderer is hidden. The object stays in place until its parent segment is
-			// destroyed.
+			// The renderer is hidden and the trigger turned off, so the power-up is not picked up
+			// again. The object stays in place until its parent segment is destroyed.
 			GetComponentInChildren<Renderer>().enabled = false;
+			collider.enabled = false;
 		}
 	}
 }
