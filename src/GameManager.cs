@@ -59,6 +59,7 @@ public class GameManager : MonoBehaviour
 	private AudioSource as_sfxNitro;
 	private AudioSource as_sfxMagnet;
 	private float nitroSpeed;
+	private float pausedTimeScale = 1f;
 	
 	// Car
 	private float carEngineVolume = 1;
@@ -573,11 +574,11 @@ public class GameManager : MonoBehaviour
 		{
 			menuScenery.SetActive(false);
 		}
-		// Resuming from pause ramps timeScale from 0.25 back to 1 over half a real second and
-		// unpauses the looping effects without firing onEnterPlay.
+		// Resuming from pause ramps timeScale from 0.25 back to the scale play had, over half a real
+		// second, and unpauses the looping effects without firing onEnterPlay.
 		if (currentState == GameStates.pauseMenu)
 		{
-			StartCoroutine(TimeFade(0.25f, 1, 0.5f));
+			StartCoroutine(TimeFade(0.25f, pausedTimeScale, 0.5f));
 			currentState = GameStates.gamePlaying;
 			SoundManager.UnPauseSFXObject(go_sfxNitro);
 			SoundManager.UnPauseSFXObject(playerController.go_Magnet);
@@ -624,7 +625,8 @@ public class GameManager : MonoBehaviour
 		SoundManager.PauseSFXObject(playerController.go_Magnet);
 		SoundManager.SetVolumeMusic(musicVolumeDamped);	
 		
-		// Pause the scene
+		// Pause the scene, keeping the scale play had for the resume
+		pausedTimeScale = Time.timeScale;
 		Time.timeScale = 0f;
 		
 		onPause.Invoke();
@@ -1099,13 +1101,20 @@ public class GameManager : MonoBehaviour
         float startTime = Time.realtimeSinceStartup;
         float elapsed = 0;
         
+        // While paused the fade goes on in the scale the resume returns to, and time stays stopped.
         while (elapsed < duration)
 		{
-            Time.timeScale = Mathf.Lerp(from, to, elapsed / duration);
+            if (currentState == GameStates.pauseMenu)
+                pausedTimeScale = Mathf.Lerp(from, to, elapsed / duration);
+            else
+                Time.timeScale = Mathf.Lerp(from, to, elapsed / duration);
             elapsed = Time.realtimeSinceStartup - startTime;
             yield return null;
         }
-        Time.timeScale = to;
+        if (currentState == GameStates.pauseMenu)
+            pausedTimeScale = to;
+        else
+            Time.timeScale = to;
         yield return null;
     }
 
