@@ -144,6 +144,10 @@ public class GoogleMobileAdsController : MonoBehaviour{
 
     public void HandleAdLoaded(object sender, System.EventArgs args) {
         adsAvailable = true;
+        // A loaded banner shows itself, so one that loads during play is hidden again.
+        if (GameManager.currentState == GameManager.GameStates.gamePlaying) {
+            HideBanner();
+        }
     }
     public void HandleAdFailedToLoad(object sender, AdFailedToLoadEventArgs args) {
         adsAvailable = false;
