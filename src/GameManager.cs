@@ -1101,22 +1101,24 @@ public class GameManager : MonoBehaviour
         float startTime = Time.realtimeSinceStartup;
         float elapsed = 0;
         
-        // While paused the fade goes on in the scale the resume returns to, and time stays stopped.
         while (elapsed < duration)
 		{
-            if (currentState == GameStates.pauseMenu)
-                pausedTimeScale = Mathf.Lerp(from, to, elapsed / duration);
-            else
-                Time.timeScale = Mathf.Lerp(from, to, elapsed / duration);
+            SetPlayTimeScale(Mathf.Lerp(from, to, elapsed / duration));
             elapsed = Time.realtimeSinceStartup - startTime;
             yield return null;
         }
-        if (currentState == GameStates.pauseMenu)
-            pausedTimeScale = to;
-        else
-            Time.timeScale = to;
+        SetPlayTimeScale(to);
         yield return null;
     }
+
+	// While paused a fade goes on in the scale the resume returns to, and time stays stopped.
+	void SetPlayTimeScale(float scale)
+	{
+		if (currentState == GameStates.pauseMenu)
+			pausedTimeScale = scale;
+		else
+			Time.timeScale = scale;
+	}
 
     IEnumerator ActivateMagnet(float duration)
 	{
