@@ -280,7 +280,7 @@ public class CarController : MonoBehaviour {
 
 	IEnumerator SpawnParticle (GameObject particle, Vector3 position, float delay) {
 		yield return new WaitForSeconds (delay);
-		GameObject particleInstance = Instantiate (particle, position, Quaternion.identity) as GameObject;
+		Instantiate (particle, position, Quaternion.identity);
 	}
 
 	void CarHit (Collision collision) {

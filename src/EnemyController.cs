@@ -111,10 +111,9 @@ public class EnemyController : MonoBehaviour {
 	
 				GameObject part = CFX_SpawnSystem.GetNextObject(hitParticle, true);
 				part.transform.position = collision.contacts[0].point + Vector3.up;
-				AudioSource source = null;
 				// Volume falls with contact depth: z 0 gives 0.9, and z ±37.5 gives 0.4. Pitch is
 				// randomized between 0.66 and 1.16.
-				source = SoundManager.PlayCappedSFX(SoundManager.LoadFromGroup("carHit"), "carHit", 0.9f - Mathf.Abs(collision.contacts[0].point.z/75f), 0.66f + Random.value/2);
+				AudioSource source = SoundManager.PlayCappedSFX(SoundManager.LoadFromGroup("carHit"), "carHit", 0.9f - Mathf.Abs(collision.contacts[0].point.z/75f), 0.66f + Random.value/2);
 				if (source != null){
 					// Pan follows lateral position: x = 6 pans 0.5 right, reaching full pan at x =
 					// ±12.
@@ -127,8 +126,7 @@ public class EnemyController : MonoBehaviour {
 				GameObject part = CFX_SpawnSystem.GetNextObject(hitParticle, true);
 				part.transform.position = collision.contacts[0].point + Vector3.up;
 				
-				AudioSource source = null;
-				source = SoundManager.PlayCappedSFX( SoundManager.LoadFromGroup("carHit"), "carHit",  1,0.75f + Random.value/2f);
+				AudioSource source = SoundManager.PlayCappedSFX( SoundManager.LoadFromGroup("carHit"), "carHit",  1,0.75f + Random.value/2f);
 				if (source != null){
 					source.pan = transform.position.x/12;
 				}

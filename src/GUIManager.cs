@@ -148,7 +148,7 @@ public class GUIManager : MonoBehaviour
 		
 		HideControls();
 		
-		carManager = FindObjectOfType<CarManager>() as CarManager;
+		carManager = FindObjectOfType<CarManager>();
 	}
 	
 	void OnEnable()
@@ -262,7 +262,7 @@ public class GUIManager : MonoBehaviour
 		}
 		
 		// The level bar fills in fifths: level 0 shows 0.2 and level 4 shows a full bar at 1.0.
-		shopItemPowerUpArray[itemNumber].level.value = ((float)GameData.Instance.powerUpValues[itemNumber].level+1)/5.0f;
+		shopItemPowerUpArray[itemNumber].level.value = (GameData.Instance.powerUpValues[itemNumber].level+1)/5.0f;
 
 		if (shopItemPowerUpArray[itemNumber].HasFocus) {
 			shopItemPowerUpArray[itemNumber].buttonUpgrade.GetComponentInChildren<UILabel>().text = "Upgrade?";
@@ -290,7 +290,7 @@ public class GUIManager : MonoBehaviour
 				item.cost.text = "*"+GameData.Instance.powerUpValues[3].Cost.ToString();
 			}
 			item.description.text = "Attract nuts for "+GameData.Instance.powerUpValues[3].Duration.ToString()+" seconds";
-			item.level.value = ((float)GameData.Instance.powerUpValues[3].level+1)/5.0f;
+			item.level.value = (GameData.Instance.powerUpValues[3].level+1)/5.0f;
 			break;
 		case ShopItem.Type.Nitro:
 			if (GameData.Instance.powerUpValues[1].Cost == 0) {
@@ -299,7 +299,7 @@ public class GUIManager : MonoBehaviour
 				item.cost.text = "*"+GameData.Instance.powerUpValues[1].Cost.ToString();
 			}
 			item.description.text = "Unstoppable for "+GameData.Instance.powerUpValues[1].Duration.ToString()+" seconds";
-			item.level.value = ((float)GameData.Instance.powerUpValues[1].level+1)/5.0f;
+			item.level.value = (GameData.Instance.powerUpValues[1].level+1)/5.0f;
 			break;
 		case ShopItem.Type.Slowdown:
 			if (GameData.Instance.powerUpValues[2].Cost == 0) {
@@ -308,7 +308,7 @@ public class GUIManager : MonoBehaviour
 				item.cost.text = "*"+GameData.Instance.powerUpValues[2].Cost.ToString();
 			}
 			item.description.text = "Slow motion for "+GameData.Instance.powerUpValues[2].Duration.ToString()+" seconds";
-			item.level.value = ((float)GameData.Instance.powerUpValues[2].level+1)/5.0f;
+			item.level.value = (GameData.Instance.powerUpValues[2].level+1)/5.0f;
 			break;
 		case ShopItem.Type.Bomb:
 			if (GameData.Instance.powerUpValues[0].Cost == 0) {
@@ -317,7 +317,7 @@ public class GUIManager : MonoBehaviour
 				item.cost.text = "*"+GameData.Instance.powerUpValues[0].Cost.ToString();
 			}
 			item.description.text = "Destroy all within "+GameData.Instance.powerUpValues[0].Duration.ToString()+" meters";
-			item.level.value = ((float)GameData.Instance.powerUpValues[0].level+1)/5.0f;
+			item.level.value = (GameData.Instance.powerUpValues[0].level+1)/5.0f;
 			break;
 		default:
 			break;

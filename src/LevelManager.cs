@@ -138,7 +138,7 @@ public class LevelManager : MonoBehaviour {
 			}
 		}
 		lastObstacleNumber = newObstacleNumber;
-		GameObject newObstacle = (GameObject) HierarchicalPrefabUtility.Instantiate(stages[currentStage].obstacles[newObstacleNumber]);
+		GameObject newObstacle = HierarchicalPrefabUtility.Instantiate(stages[currentStage].obstacles[newObstacleNumber]);
 		newObstacle.transform.position = new Vector3(0.0f, 0.0f, lastObstacle.transform.position.z + obstacleDistance);
 		obstaclesList.AddLast(newObstacle);
 		// Waits a frame before scanning for spawn points, so the new instance's children are in
