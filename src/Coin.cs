@@ -51,8 +51,8 @@ public class Coin : MonoBehaviour {
 						GameManager.coinPickupTimer = 0;
 					}
 				}
-				GameObject pickupParticle1 = CFX_SpawnSystem.GetNextObject (pickupParticle, true);
-				pickupParticle1.transform.position = transform.position + Vector3.up;
+				GameObject effect = CFX_SpawnSystem.GetNextObject (pickupParticle, true);
+				effect.transform.position = transform.position + Vector3.up;
 				rendererReference.enabled = false;
 			} else if (other.CompareTag ("Magnet")) {
 				// Entering the magnet trigger starts homing. A pickup stops it.

@@ -109,8 +109,8 @@ public class EnemyController : MonoBehaviour {
 				
 				collision.collider.rigidbody.AddForceAtPosition(new Vector3(0f, 1f, 2f) * 15000f, collision.contacts[0].point, ForceMode.VelocityChange);
 	
-				GameObject part = CFX_SpawnSystem.GetNextObject(hitParticle, true);
-				part.transform.position = collision.contacts[0].point + Vector3.up;
+				GameObject particle = CFX_SpawnSystem.GetNextObject(hitParticle, true);
+				particle.transform.position = collision.contacts[0].point + Vector3.up;
 				// Volume falls with contact depth: z 0 gives 0.9, and z ±37.5 gives 0.4. Pitch is
 				// randomized between 0.66 and 1.16.
 				AudioSource source = SoundManager.PlayCappedSFX(SoundManager.LoadFromGroup("carHit"), "carHit", 0.9f - Mathf.Abs(collision.contacts[0].point.z/75f), 0.66f + Random.value/2);
@@ -123,8 +123,8 @@ public class EnemyController : MonoBehaviour {
 			else if (collision.gameObject.CompareTag("Player")){
 				GameManager.Instance.CameraShake(0.3f, 0.5f, true);
 				collision.collider.rigidbody.AddForceAtPosition(new Vector3(0f, 1f, 2f) * 15000f, collision.contacts[0].point, ForceMode.VelocityChange);
-				GameObject part = CFX_SpawnSystem.GetNextObject(hitParticle, true);
-				part.transform.position = collision.contacts[0].point + Vector3.up;
+				GameObject particle = CFX_SpawnSystem.GetNextObject(hitParticle, true);
+				particle.transform.position = collision.contacts[0].point + Vector3.up;
 				
 				AudioSource source = SoundManager.PlayCappedSFX( SoundManager.LoadFromGroup("carHit"), "carHit",  1,0.75f + Random.value/2f);
 				if (source != null){

@@ -471,8 +471,8 @@ public class GameManager : MonoBehaviour
 		float duration = 5;
 		playerController.PlayAnimation("start-long");
 		SoundManager.PlaySFX(SoundManager.Load("CarEngineStart"));
-		GameObject p = Instantiate(wheelDebris, new Vector3(1.0f, 0.5f, -4f), Quaternion.Euler(325, 180, 180)) as GameObject;
-		p.transform.parent = playerController.transform;
+		GameObject debris = Instantiate(wheelDebris, new Vector3(1.0f, 0.5f, -4f), Quaternion.Euler(325, 180, 180)) as GameObject;
+		debris.transform.parent = playerController.transform;
 		float elapsed = 0.0f;
 		Vector3 originalCamPos = Camera.main.transform.position;
 		
@@ -693,7 +693,7 @@ public class GameManager : MonoBehaviour
 		gamesPlayedSession += 1;
 		coinsSession += coins;
 		
-		string CurrentObstacleSet = levelManagerReference.GetCurrentObstacleSet();
+		string currentObstacleSet = levelManagerReference.GetCurrentObstacleSet();
 		
 		// GameAnalytics
 		GA.API.Design.NewEvent("Statistics:Score", totalScore);
@@ -702,7 +702,7 @@ public class GameManager : MonoBehaviour
 		GA.API.Design.NewEvent("Statistics:Continues:" + continues, totalScore);
 		GA.API.Design.NewEvent("Statistics:Distance", miles);
 		GA.API.Design.NewEvent("Statistics:Coins", coins);
-		GA.API.Design.NewEvent("Statistics:Obstacle Set:" + CurrentObstacleSet);
+		GA.API.Design.NewEvent("Statistics:Obstacle Set:" + currentObstacleSet);
 		
 		// The score must strictly beat the stored highscore, so equalling it does not count as a
 		// new highscore.
@@ -962,8 +962,8 @@ public class GameManager : MonoBehaviour
 				{
                     bombSound.pan = player.transform.position.x / 12;
 				}
-                GameObject p = CFX_SpawnSystem.GetNextObject(bombExplosion, true);
-				p.transform.position = player.transform.position + new Vector3(0, 0.1f, 0);
+                GameObject explosion = CFX_SpawnSystem.GetNextObject(bombExplosion, true);
+				explosion.transform.position = player.transform.position + new Vector3(0, 0.1f, 0);
 				
 				CameraShake(1, 0.5f, false);
 				
